@@ -3,7 +3,6 @@
 // {"alert":"text"} is a script dialog), and each script the program runs is printed on standard output.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -104,10 +103,11 @@ namespace Microsoft.Web.WebView2.Core
                 try { o = json.DeserializeObject(line); }
                 catch (ArgumentException) { Print("// not JSON: " + line); continue; }
                 var dialog = o as Dictionary<string, object>;
+                object text = null;
                 if (o is string)
                     host.BeginInvoke(new Action(() => WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs((string)o))));
-                else if (dialog != null && (dialog.ContainsKey("confirm") || dialog.ContainsKey("alert")))
-                    host.BeginInvoke(new Action(() => OpenDialog(dialog.ContainsKey("confirm"), Convert.ToString(dialog[dialog.ContainsKey("confirm") ? "confirm" : "alert"]))));
+                else if (dialog != null && (dialog.TryGetValue("confirm", out text) || dialog.TryGetValue("alert", out text)))
+                    host.BeginInvoke(new Action(() => OpenDialog(dialog.ContainsKey("confirm"), Convert.ToString(text))));
                 else
                     Print("// not a page message: " + line);
             }

@@ -242,19 +242,19 @@ class MainForm : Form
                     // Sunucudan gelen anahtar yalnızca geçerliyse ve mevcut lisanstan
                     // daha iyiyse (mevcut geçersiz, daha geç bitiş ya da denemeden
                     // başka plana geçiş) kaydedilir.
-                    Lisans.Durum sunugu = Lisans.Kontrol((string)anahtar);
+                    Lisans.Durum sunucudan = Lisans.Kontrol((string)anahtar);
                     Lisans.Durum mevcut = Lisans.Mevcut();
                     // Expiry strings are compared ordinally. That orders them by time only while
                     // both use the same fixed-width, year-first format.
-                    bool daha_iyi = sunugu.Gecerli && (!mevcut.Gecerli
-                        || string.CompareOrdinal(sunugu.Bitis, mevcut.Bitis) > 0
-                        || (sunugu.Plan != mevcut.Plan && mevcut.Plan == "deneme"));
+                    bool daha_iyi = sunucudan.Gecerli && (!mevcut.Gecerli
+                        || string.CompareOrdinal(sunucudan.Bitis, mevcut.Bitis) > 0
+                        || (sunucudan.Plan != mevcut.Plan && mevcut.Plan == "deneme"));
                     // A valid key that is not better is ignored silently. Only an invalid one
                     // turns the result into an error.
-                    if (daha_iyi) { Lisans.Kaydet((string)anahtar); yeniDurum = sunugu; }
-                    else if (!sunugu.Gecerli) {
+                    if (daha_iyi) { Lisans.Kaydet((string)anahtar); yeniDurum = sunucudan; }
+                    else if (!sunucudan.Gecerli) {
                         sonuc["ok"] = false;
-                        sonuc["mesaj"] = "Sunucudan gelen lisans doğrulanamadı: " + sunugu.Neden;
+                        sonuc["mesaj"] = "Sunucudan gelen lisans doğrulanamadı: " + sunucudan.Neden;
                     }
                 }
             } catch (Exception ex) {

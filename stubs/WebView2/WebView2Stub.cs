@@ -12,9 +12,8 @@ namespace Microsoft.Web.WebView2.Core
 {
     public class CoreWebView2Environment
     {
-        static string loaderDllFolderPath;
-
-        public static void SetLoaderDllFolderPath(string folderPath) { loaderDllFolderPath = folderPath; }
+        // The stand-in loads no native loader, so the folder is not needed.
+        public static void SetLoaderDllFolderPath(string folderPath) { }
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder, string userDataFolder)
         {
@@ -65,7 +64,6 @@ namespace Microsoft.Web.WebView2.Core
         internal CoreWebView2(Control host) { this.host = host; }
 
         public CoreWebView2Settings Settings { get; } = new CoreWebView2Settings();
-        string page;
 
         public event EventHandler<CoreWebView2ScriptDialogOpeningEventArgs> ScriptDialogOpening;
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs> WebMessageReceived;
@@ -73,7 +71,6 @@ namespace Microsoft.Web.WebView2.Core
 
         public void NavigateToString(string htmlContent)
         {
-            page = htmlContent;
             host.BeginInvoke(new Action(() =>
             {
                 NavigationCompleted?.Invoke(this, EventArgs.Empty);
